@@ -7,6 +7,9 @@ public static class ConfigUpdaterEntry
 {
     public static int Main(string[] args)
     {
+        // .NET has no Shift JIS until the code-pages provider is registered.
+        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
         try
         {
             // The shell may split a quoted path at its spaces, so the arguments are rejoined and

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Xunit;
 
@@ -46,6 +47,23 @@ public class ConfigUpdaterEntryTests : IDisposable
             Assert.Equal(expected, File.ReadAllBytes(file));
         }
         Assert.Equal(template, File.ReadAllBytes(other));
+    }
+
+    [Fact]
+    public void RewritesIniEnvAndTcpFilesAsShiftJis()
+    {
+        // 名前 in Shift JIS; the test writes raw bytes so that only the program can register the encoding.
+        byte[] name = { 0x96, 0xBC, 0x91, 0x4F };
+        byte[] template = name.Concat(Encoding.ASCII.GetBytes("=[TargetDir];[AppDataFolder];[PersonalFolder]\r\n")).Concat(name).ToArray();
+        string[] files = { Write("app/setup.ini", template), Write("data/x/user.env", template), Write("home/link.tcp", template) };
+
+        Assert.Equal(0, ConfigUpdaterEntry.Main(InstallerArgs()));
+
+        byte[] expected = name.Concat(Encoding.ASCII.GetBytes($"={root}/app;{root}/data;{root}/home\r\n")).Concat(name).ToArray();
+        foreach (string file in files)
+        {
+            Assert.Equal(expected, File.ReadAllBytes(file));
+        }
     }
 
     [Fact]
