@@ -87,9 +87,9 @@ public static class ConfigUpdaterEntry
         {
             if (arg.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
             {
-                // Skips the "/" and the "=", so "/TargetDir=C:\App" gives "C:\App". A missing key
-                // gives "", which later replaces placeholders with nothing.
-                return arg.Substring(key.Length + 2).Trim('"');
+                // Skips the prefix, so "/TargetDir=C:\App" gives "C:\App". A missing key gives "",
+                // which later replaces placeholders with nothing.
+                return arg.Substring(prefix.Length).Trim('"');
             }
         }
 
