@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 public static class ConfigUpdaterEntry
@@ -13,8 +14,9 @@ public static class ConfigUpdaterEntry
         try
         {
             // The shell may split a quoted path at its spaces, so the arguments are rejoined and
-            // split again with quote handling.
-            string rawArgs = string.Join(" ", args);
+            // split again with quote handling. An argument with whitespace but no quote arrived
+            // whole with its quotes stripped, so it is quoted again to survive the split.
+            string rawArgs = string.Join(" ", args.Select(arg => arg.Contains('"') || !arg.Any(char.IsWhiteSpace) ? arg : "\"" + arg + "\""));
             string[] pairs = SplitArgs(rawArgs);
 
             string targetDir = GetArg(pairs, "TargetDir");

@@ -71,11 +71,12 @@ public class ConfigUpdaterEntryTests : IDisposable
     {
         string file = Write("my app/settings.dso", Encoding.UTF8.GetBytes("[TargetDir];[AppDataFolder];[PersonalFolder]"));
 
-        // The quoted path arrives split at its space; PersonalFolder is missing and AppDataFolder does not exist.
-        string[] args = { "/targetdir=\"" + root + "/my", "app\"", "/APPDATAFOLDER=" + root + "/missing" };
+        // The quoted path arrives split at its space; AppDataFolder arrives whole with its quotes stripped
+        // and does not exist; PersonalFolder is missing.
+        string[] args = { "/targetdir=\"" + root + "/my", "app\"", "/APPDATAFOLDER=" + root + "/missing folder" };
 
         Assert.Equal(0, ConfigUpdaterEntry.Main(args));
-        Assert.Equal($"{root}/my app;{root}/missing;", File.ReadAllText(file));
+        Assert.Equal($"{root}/my app;{root}/missing folder;", File.ReadAllText(file));
     }
 
     [Fact]
